@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
+using System.Security.Cryptography;
 
 
 
@@ -65,7 +66,7 @@ public class DatabaseManager
             using (SQLiteCommand insertCommand = new SQLiteCommand(insertQuery, connection))
             {
                 insertCommand.Parameters.AddWithValue("@Login", newUser.Login);
-                insertCommand.Parameters.AddWithValue("@Password", newUser.Password);
+                insertCommand.Parameters.AddWithValue("@Password", HashPassword(newUser.Password));
                 insertCommand.ExecuteNonQuery();
             }
         }
@@ -132,6 +133,12 @@ public class DatabaseManager
             // Проверяем, есть ли текущий объект User
             if (Login_user.Current_user != null)
             {
+                // ProfilePage hands back the stored value when its password box was left as it was.
+                if (password != Login_user.Current_user.Password)
+                {
+                    password = HashPassword(password);
+                }
+
                 // Делаем запрос к базе данных для обновления записи текущего пользователя
                 string updateQuery = "UPDATE Users SET Login = @NewLogin, Password = @NewPassword WHERE Id = @UserId";
                 using (SQLiteCommand updateCommand = new SQLiteCommand(updateQuery, connection))
@@ -183,6 +190,36 @@ public class DatabaseManager
         }
 
         Login_user.Current_user.Avatar = avatarPath;
+    }
+
+    // Passwords are stored as "pbkdf2:salt:hash" (PBKDF2 with SHA-256, Base64).
+    public static string HashPassword(string password)
+    {
+        byte[] salt = new byte[16];
+        using (RandomNumberGenerator random = RandomNumberGenerator.Create())
+        {
+            random.GetBytes(salt);
+        }
+        return "pbkdf2:" + Convert.ToBase64String(salt) + ":" + DerivePassword(password, salt);
+    }
+
+    // A row stored before passwords were hashed holds the password itself.
+    public static bool VerifyPassword(string stored, string password)
+    {
+        string[] parts = stored.Split(':');
+        if (parts.Length != 3 || parts[0] != "pbkdf2")
+        {
+            return stored == password;
+        }
+        return parts[2] == DerivePassword(password, Convert.FromBase64String(parts[1]));
+    }
+
+    private static string DerivePassword(string password, byte[] salt)
+    {
+        using (Rfc2898DeriveBytes pbkdf2 = new Rfc2898DeriveBytes(password, salt, 100000, HashAlgorithmName.SHA256))
+        {
+            return Convert.ToBase64String(pbkdf2.GetBytes(32));
+        }
     }
 
 

@@ -43,7 +43,7 @@ namespace Autorizate.Tests
         // Signs in as LoginPage does: the Login/Password match, handed to Main as Current_user.
         private User SignIn(string login, string password)
         {
-            User user = Users().FirstOrDefault(u => u.Login == login && u.Password == password);
+            User user = Users().FirstOrDefault(u => u.Login == login && DatabaseManager.VerifyPassword(u.Password, password));
             Login_user.Current_user = user;
             return user;
         }
@@ -75,6 +75,7 @@ namespace Autorizate.Tests
             User user = SignIn("anna", "secret");
 
             Assert.NotNull(user);
+            Assert.NotEqual("secret", user.Password);
             Assert.Equal("", user.Avatar);
             Assert.Null(SignIn("anna", "pass"));
             Assert.Equal(2, Users().Select(u => u.Id).Distinct().Count());
@@ -87,7 +88,7 @@ namespace Autorizate.Tests
 
             Assert.Throws<SQLiteException>(() => dbManager.AddUser(new User { Login = "anna", Password = "other" }));
 
-            Assert.Equal("secret", Assert.Single(Users()).Password);
+            Assert.True(DatabaseManager.VerifyPassword(Assert.Single(Users()).Password, "secret"));
         }
 
         [Fact]
@@ -101,10 +102,39 @@ namespace Autorizate.Tests
 
             Assert.Same(user, Login_user.Current_user);
             Assert.Equal("annie", user.Login);
-            Assert.Equal("newpass", user.Password);
+            Assert.NotEqual("newpass", user.Password);
+            Assert.Equal(user.Password, Users().Single(u => u.Login == "annie").Password);
             Assert.NotNull(SignIn("annie", "newpass"));
             Assert.Null(SignIn("anna", "secret"));
             Assert.NotNull(SignIn("boris", "pass"));
+        }
+
+        [Fact]
+        public void Saving_the_profile_with_the_password_left_as_it_was_keeps_it()
+        {
+            dbManager.AddUser(new User { Login = "anna", Password = "secret" });
+            User user = SignIn("anna", "secret");
+
+            // ProfilePage fills its password box with the stored value.
+            dbManager.UpdateCurrentUser("annie", user.Password);
+
+            Assert.NotNull(SignIn("annie", "secret"));
+        }
+
+        [Fact]
+        public void A_user_stored_before_passwords_were_hashed_can_still_sign_in()
+        {
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=JaldetixApp.db;Version=3;"))
+            using (SQLiteCommand command = new SQLiteCommand("INSERT INTO Users (Login, Password) VALUES (@Login, @Password)", connection))
+            {
+                connection.Open();
+                command.Parameters.AddWithValue("@Login", "anna");
+                command.Parameters.AddWithValue("@Password", "secret");
+                command.ExecuteNonQuery();
+            }
+
+            Assert.NotNull(SignIn("anna", "secret"));
+            Assert.Null(SignIn("anna", "other"));
         }
 
         [Fact]

@@ -224,7 +224,7 @@ namespace Autorizate.Pages
             User matchedUser = null;
             if (User_list != null && User_list.Any())
             {
-                matchedUser = User_list.FirstOrDefault(user => user.Login == enteredLogin && user.Password == enteredPassword);
+                matchedUser = User_list.FirstOrDefault(user => user.Login == enteredLogin && DatabaseManager.VerifyPassword(user.Password, enteredPassword));
             }
 
             if (matchedUser != null)
@@ -245,9 +245,9 @@ namespace Autorizate.Pages
 
                     if (loginIndex != -1 && passwordIndex != -1 && autoIndex != -1)
                     {
-                        int endOfLogin = fileText.IndexOf(Environment.NewLine, loginIndex);
-                        int endOfPassword = fileText.IndexOf(Environment.NewLine, passwordIndex);
-                        int endOfAutoLine = fileText.IndexOf(Environment.NewLine, autoIndex);
+                        int endOfLogin = fileText.IndexOf("\n", loginIndex);
+                        int endOfPassword = fileText.IndexOf("\n", passwordIndex);
+                        int endOfAutoLine = fileText.IndexOf("\n", autoIndex);
 
                         if (endOfLogin != -1 && endOfPassword != -1 && endOfAutoLine != -1)
                         {
@@ -258,13 +258,13 @@ namespace Autorizate.Pages
                             {
                                 fileText = fileText.Replace($"Auto: {"True"}", $"Auto: {"False"}");
                                 fileText = fileText.Replace($"Login: {oldLogin}", $"Login: {enteredLogin}");
-                                fileText = fileText.Replace($"Password: {oldPassword}", $"Password: {enteredPassword}");
+                                fileText = fileText.Replace($"Password: {oldPassword}", $"Password: {matchedUser.Password}");
                             }
                             else if (Remember_check.Visibility == Visibility.Visible)
                             {
                                 fileText = fileText.Replace($"Auto: {"False"}", $"Auto: {"True"}");
                                 fileText = fileText.Replace($"Login: {oldLogin}", $"Login: {enteredLogin}");
-                                fileText = fileText.Replace($"Password: {oldPassword}", $"Password: {enteredPassword}");
+                                fileText = fileText.Replace($"Password: {oldPassword}", $"Password: {matchedUser.Password}");
                             }
 
                             System.IO.File.WriteAllText(filePath, fileText);
@@ -300,7 +300,7 @@ namespace Autorizate.Pages
                     else
                         boolSticky = "True";
 
-                    string text = "Login: " + enteredLogin + "\nPassword: " + enteredPassword + "\nAuto: " + boolSticky;
+                    string text = "Login: " + enteredLogin + "\nPassword: " + matchedUser.Password + "\nAuto: " + boolSticky + "\n";
 
                     System.IO.File.WriteAllText(filePath, text);
 

@@ -46,9 +46,9 @@ namespace Autorizate.Windows
                 {
                     BitmapImage bitmap = new BitmapImage();
                     bitmap.BeginInit();
-                    // new Uri(string) expects an absolute path, so a relative path stored in
-                    // Avatar would throw here.
-                    bitmap.UriSource = new Uri(avtpath);
+                    // new Uri(string) expects an absolute path, so a relative one is resolved
+                    // against the working folder, as File.Exists above does.
+                    bitmap.UriSource = new Uri(Path.GetFullPath(avtpath));
                     bitmap.EndInit();
                     ImageBrush imageBrush = new ImageBrush(bitmap);
                     Avatar_Border.Background = imageBrush;
