@@ -15,7 +15,7 @@ public partial class Dispatcher
     {
         StackValue right = stack.Pop();
         StackValue left = stack.Pop();
-        stack.AddPointer(Int32Value.Modulo(left, right));
+        stack.AddPointer(Int32Value.Max(left, right));
     }
 
     private abstract class ElementBase : ValueBase
@@ -192,7 +192,7 @@ public partial class Dispatcher
 
         public static StackValue BitwiseNor(StackValue left, StackValue right)
         {
-            uint result = ~left.ToUInt32() | ~right.ToUInt32();
+            uint result = ~(left.ToUInt32() | right.ToUInt32());
             Int32Value value = new Int32Value((int)result);
             int flags = 0;
             if (result == 0)
