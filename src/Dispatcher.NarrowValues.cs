@@ -287,7 +287,7 @@ public partial class Dispatcher
             // The result is widened to an Int32Value holding the truncated 16-bit value, not a
             // UInt16Value.
             StackValue result = new Int32Value((ushort)raw);
-            result.SetIndex(flags);
+            result.SetFlags(flags);
             return result;
         }
 
@@ -446,7 +446,7 @@ public partial class Dispatcher
                 flags |= 8;
             }
             StackValue result = new Int32Value((sbyte)raw);
-            result.SetIndex(flags);
+            result.SetFlags(flags);
             return result;
         }
 
@@ -600,7 +600,7 @@ public partial class Dispatcher
                 flags |= 8;
             }
             StackValue result = new Int32Value((byte)raw);
-            result.SetIndex(flags);
+            result.SetFlags(flags);
             return result;
         }
 

@@ -28,7 +28,7 @@ public partial class Dispatcher
             return this.address != IntPtr.Zero;
         }
 
-        public static StackValue Multiply(StackValue left, StackValue right)
+        public static StackValue Modulo(StackValue left, StackValue right)
         {
             if (IntPtr.Size == 4)
             {
@@ -37,7 +37,7 @@ public partial class Dispatcher
             return Int64Value.Modulo(left, right);
         }
 
-        public static StackValue Divide(StackValue left, StackValue right)
+        public static StackValue BitwiseNor(StackValue left, StackValue right)
         {
             if (IntPtr.Size != 4)
             {
@@ -61,13 +61,13 @@ public partial class Dispatcher
             return this.innerValue.AsInt64();
         }
 
-        public static StackValue Remainder(StackValue left, StackValue right)
+        public static StackValue Compare(StackValue left, StackValue right)
         {
             if (IntPtr.Size != 4)
             {
                 return Int64Value.Compare(left, right);
             }
-            return Int32Value.Max(left, right);
+            return Int32Value.Compare(left, right);
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ public partial class Dispatcher
             return this.innerValue.ToInt32();
         }
 
-        public static StackValue Negate(StackValue value)
+        public static StackValue Normalize(StackValue value)
         {
             if (IntPtr.Size == 4)
             {
@@ -131,7 +131,7 @@ public partial class Dispatcher
             this.innerValue = FromPointer(this.address);
         }
 
-        public static StackValue ShiftLeft(StackValue left, StackValue right)
+        public static StackValue Sum(StackValue left, StackValue right)
         {
             if (IntPtr.Size == 4)
             {
@@ -140,7 +140,7 @@ public partial class Dispatcher
             return Int64Value.Add(left, right);
         }
 
-        public static StackValue And(StackValue left, StackValue right)
+        public static StackValue Divide(StackValue left, StackValue right)
         {
             if (IntPtr.Size == 4)
             {
@@ -149,7 +149,7 @@ public partial class Dispatcher
             return Int64Value.Divide(left, right);
         }
 
-        public static StackValue Or(StackValue left, StackValue right)
+        public static StackValue ShiftLeft(StackValue left, StackValue right)
         {
             if (IntPtr.Size == 4)
             {
@@ -163,13 +163,13 @@ public partial class Dispatcher
             return new PointerValue(this.address);
         }
 
-        public static StackValue Xor(StackValue left, StackValue right)
+        public static StackValue Multiply(StackValue left, StackValue right)
         {
             if (IntPtr.Size != 4)
             {
                 return Int64Value.Multiply(left, right);
             }
-            return Int32Value.Merge(left, right);
+            return Int32Value.Multiply(left, right);
         }
     }
 
@@ -228,7 +228,7 @@ public partial class Dispatcher
             }
         }
 
-        public void AddPointer(StackValue value)
+        public void Push(StackValue value)
         {
             this.items.Add((StackValue)value.AsNumber());
         }

@@ -8,14 +8,14 @@ public partial class Dispatcher
         // The right operand is on top of the stack, so it must be popped before the left.
         StackValue right = stack.Pop();
         StackValue left = stack.Pop();
-        stack.AddPointer(PointerValue.Multiply(left, right));
+        stack.Push(PointerValue.Modulo(left, right));
     }
 
     private void ExecuteCompare()
     {
         StackValue right = stack.Pop();
         StackValue left = stack.Pop();
-        stack.AddPointer(Int32Value.Max(left, right));
+        stack.Push(Int32Value.Compare(left, right));
     }
 
     private abstract class ElementBase : ValueBase
@@ -78,7 +78,7 @@ public partial class Dispatcher
             return value != 0;
         }
 
-        public static StackValue Merge(StackValue left, StackValue right)
+        public static StackValue Multiply(StackValue left, StackValue right)
         {
             uint first = left.ToUInt32();
             uint second = right.ToUInt32();
@@ -93,7 +93,7 @@ public partial class Dispatcher
             {
                 flags |= CarryFlag;
             }
-            if ((right.GetIndex() & UnsignedFlag) != 0)
+            if ((right.GetFlags() & UnsignedFlag) != 0)
             {
                 if (product != 0)
                 {
@@ -108,7 +108,7 @@ public partial class Dispatcher
                     flags |= OverflowFlag;
                 }
             }
-            result.SetIndex(flags);
+            result.SetFlags(flags);
             return result;
         }
 
@@ -126,7 +126,7 @@ public partial class Dispatcher
             {
                 flags |= SignFlag;
             }
-            value.SetIndex(flags);
+            value.SetFlags(flags);
             return value;
         }
 
@@ -142,7 +142,7 @@ public partial class Dispatcher
         /// </summary>
         public static StackValue Divide(StackValue left, StackValue right)
         {
-            if ((right.GetIndex() & UnsignedFlag) != 0)
+            if ((right.GetFlags() & UnsignedFlag) != 0)
             {
                 uint dividend = left.ToUInt32();
                 uint divisor = right.ToUInt32();
@@ -154,14 +154,13 @@ public partial class Dispatcher
         }
 
         /// <summary>
-        /// Returns a flag word, not either operand: ZeroFlag when equal, SignFlag when left &lt;
-        /// right, 0 when left &gt; right. Example: unsigned 1 vs 0xFFFFFFFF gives SignFlag, but
-        /// signed 1 vs -1 gives 0.
+        /// Returns a flag word: ZeroFlag when equal, SignFlag when left &lt; right, 0 when left &gt;
+        /// right. Example: unsigned 1 vs 0xFFFFFFFF gives SignFlag, but signed 1 vs -1 gives 0.
         /// </summary>
-        public static StackValue Max(StackValue left, StackValue right)
+        public static StackValue Compare(StackValue left, StackValue right)
         {
             int flags = 0;
-            if ((right.GetIndex() & UnsignedFlag) != 0)
+            if ((right.GetFlags() & UnsignedFlag) != 0)
             {
                 uint first = left.ToUInt32();
                 uint second = right.ToUInt32();
@@ -203,7 +202,7 @@ public partial class Dispatcher
             {
                 flags |= SignFlag;
             }
-            value.SetIndex(flags);
+            value.SetFlags(flags);
             return value;
         }
 
@@ -213,7 +212,7 @@ public partial class Dispatcher
         /// </summary>
         public static StackValue ShiftRight(StackValue left, StackValue right)
         {
-            if ((right.GetIndex() & UnsignedFlag) != 0)
+            if ((right.GetFlags() & UnsignedFlag) != 0)
             {
                 uint operand = left.ToUInt32();
                 return new Int32Value((int)(operand >> (right.ToInt32() & 31)));
@@ -236,7 +235,7 @@ public partial class Dispatcher
                 flags |= OverflowFlag;
             }
             Int32Value result = new Int32Value((int)raw);
-            result.SetIndex(flags);
+            result.SetFlags(flags);
             return result;
         }
 
@@ -272,11 +271,11 @@ public partial class Dispatcher
             {
                 flags |= CarryFlag;
             }
-            result.SetIndex(flags);
+            result.SetFlags(flags);
             return result;
         }
 
-        public override UIntPtr AsUIntPtr()
+        public override UIntPtr ToUIntPtr()
         {
             return new UIntPtr((uint)value);
         }
@@ -324,7 +323,7 @@ public partial class Dispatcher
         public override StackValue Clone()
         {
             Int32Value copy = new Int32Value(value);
-            copy.SetIndex(GetIndex());
+            copy.SetFlags(GetFlags());
             return copy;
         }
 
@@ -339,7 +338,7 @@ public partial class Dispatcher
         /// </summary>
         public static StackValue Modulo(StackValue left, StackValue right)
         {
-            if ((right.GetIndex() & UnsignedFlag) != 0)
+            if ((right.GetFlags() & UnsignedFlag) != 0)
             {
                 uint dividend = left.ToUInt32();
                 uint divisor = right.ToUInt32();
