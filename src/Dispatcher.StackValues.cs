@@ -230,13 +230,12 @@ public partial class Dispatcher
 
         public void Push(StackValue value)
         {
-            this.items.Add((StackValue)value.AsNumber());
+            this.items.Add(value.AsNumber());
         }
 
         public StackValue Peek()
         {
-            int last = this.items.Count - 1;
-            return this.items[last];
+            return this.items[this.items.Count - 1];
         }
 
         /// <summary>
@@ -283,14 +282,12 @@ public partial class Dispatcher
         public override unsafe ValueBase AsNumber()
         {
             IntPtr ptr = IntPtr.Zero;
-            object obj = this.boxedValue;
-            if (obj != null)
+            if (this.boxedValue != null)
             {
                 // Pointer.Unbox needs a boxed System.Reflection.Pointer and throws
                 // ArgumentException for any other object. A null boxed value skips it and yields a
                 // zero address.
-                void* value = Pointer.Unbox(obj);
-                ptr = new IntPtr(value);
+                ptr = new IntPtr(Pointer.Unbox(this.boxedValue));
             }
             return new PointerValue(ptr);
         }
@@ -480,8 +477,7 @@ public partial class Dispatcher
                 object obj = this.GetValue();
                 if (obj != null)
                 {
-                    Enum enumValue = obj as Enum;
-                    if (enumValue == null)
+                    if (!(obj is Enum))
                     {
                         obj = Enum.ToObject(type, obj);
                     }
@@ -495,29 +491,17 @@ public partial class Dispatcher
                 case TypeCode.Char:
                     return new CharValue(this.ToChar());
                 case TypeCode.SByte:
-                    {
-                        sbyte sbyteValue = this.ToSByte();
-                        return new SByteValue(sbyteValue);
-                    }
+                    return new SByteValue(this.ToSByte());
                 case TypeCode.Byte:
-                    {
-                        byte byteValue = this.ToByte();
-                        return new ByteValue(byteValue);
-                    }
+                    return new ByteValue(this.ToByte());
                 case TypeCode.Int16:
                     return new Int16Value(this.ToInt16());
                 case TypeCode.UInt16:
-                    {
-                        ushort ushortValue = this.ToUInt16();
-                        return new UInt16Value(ushortValue);
-                    }
+                    return new UInt16Value(this.ToUInt16());
                 case TypeCode.Int32:
                     return new Int32Value(this.ToInt32());
                 case TypeCode.UInt32:
-                    {
-                        uint uintValue = this.ToUInt32();
-                        return new UInt32Value(uintValue);
-                    }
+                    return new UInt32Value(this.ToUInt32());
                 case TypeCode.Int64:
                     return new Int64Value(this.AsInt64());
                 case TypeCode.UInt64:
@@ -525,18 +509,14 @@ public partial class Dispatcher
                 case TypeCode.Single:
                     return new SingleValue(this.ToSingle());
                 case TypeCode.Double:
-                    {
-                        double doubleValue = this.ToDouble();
-                        return new DoubleValue(doubleValue);
-                    }
+                    return new DoubleValue(this.ToDouble());
                 // Decimal, DateTime, String and other types without a case also land here.
                 default:
                     // IntPtr and UIntPtr are value types with TypeCode.Object, so they must be
                     // tested before IsValueType.
                     if (type == typeof(IntPtr))
                     {
-                        IntPtr nativeValue = this.AsNativeInt();
-                        return new PointerValue(nativeValue);
+                        return new PointerValue(this.AsNativeInt());
                     }
                     if (type == typeof(UIntPtr))
                     {
@@ -550,9 +530,7 @@ public partial class Dispatcher
                     // though it comes after IsValueType.
                     if (type.IsPointer)
                     {
-                        IntPtr address = this.AsNativeInt();
-                        void* pointer = address.ToPointer();
-                        return new TypedValue(Pointer.Box(pointer, type), type);
+                        return new TypedValue(Pointer.Box(this.AsNativeInt().ToPointer(), type), type);
                     }
                     return new ObjectValue(this.GetValue());
             }
@@ -596,8 +574,7 @@ public partial class Dispatcher
             // Marshal.PtrToStructure, and the field is read from that copy.
             if (obj != null && field.DeclaringType.IsValueType && obj.GetType().IsPrimitive)
             {
-                IntPtr value = this.AsNativeInt();
-                obj = Marshal.PtrToStructure(value, field.DeclaringType);
+                obj = Marshal.PtrToStructure(this.AsNativeInt(), field.DeclaringType);
             }
             return field.GetValue(obj);
         }

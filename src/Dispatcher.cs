@@ -31,18 +31,10 @@ public partial class Dispatcher
         public abstract void Visit(int length);
 
         public abstract int Depth();
-
-        protected EntryTableBase()
-        {
-        }
     }
 
     private abstract class ValueBase : StackValue
     {
-        protected ValueBase()
-        {
-        }
-
         public override ValueBase AsNumber()
         {
             return this;
@@ -144,13 +136,9 @@ public partial class Dispatcher
         {
             if ((right.GetFlags() & UnsignedFlag) != 0)
             {
-                uint dividend = left.ToUInt32();
-                uint divisor = right.ToUInt32();
-                return new Int32Value((int)(dividend / divisor));
+                return new Int32Value((int)(left.ToUInt32() / right.ToUInt32()));
             }
-            int signedDividend = left.ToInt32();
-            int signedDivisor = right.ToInt32();
-            return new Int32Value(signedDividend / signedDivisor);
+            return new Int32Value(left.ToInt32() / right.ToInt32());
         }
 
         /// <summary>
@@ -214,11 +202,9 @@ public partial class Dispatcher
         {
             if ((right.GetFlags() & UnsignedFlag) != 0)
             {
-                uint operand = left.ToUInt32();
-                return new Int32Value((int)(operand >> (right.ToInt32() & 31)));
+                return new Int32Value((int)(left.ToUInt32() >> (right.ToInt32() & 31)));
             }
-            int signedOperand = left.ToInt32();
-            return new Int32Value(signedOperand >> (right.ToInt32() & 31));
+            return new Int32Value(left.ToInt32() >> (right.ToInt32() & 31));
         }
 
         /// <summary>
@@ -340,13 +326,9 @@ public partial class Dispatcher
         {
             if ((right.GetFlags() & UnsignedFlag) != 0)
             {
-                uint dividend = left.ToUInt32();
-                uint divisor = right.ToUInt32();
-                return new Int32Value((int)(dividend % divisor));
+                return new Int32Value((int)(left.ToUInt32() % right.ToUInt32()));
             }
-            int signedDividend = left.ToInt32();
-            int signedDivisor = right.ToInt32();
-            return new Int32Value(signedDividend % signedDivisor);
+            return new Int32Value(left.ToInt32() % right.ToInt32());
         }
 
         /// <summary>
@@ -354,9 +336,7 @@ public partial class Dispatcher
         /// </summary>
         public static StackValue ShiftLeft(StackValue left, StackValue right)
         {
-            int operand = left.ToInt32();
-            int count = right.ToInt32();
-            return new Int32Value(operand << (count & 31));
+            return new Int32Value(left.ToInt32() << (right.ToInt32() & 31));
         }
 
         public override sbyte ToSByte()
@@ -377,17 +357,13 @@ public partial class Dispatcher
 
         public Element PopItem()
         {
-            List<Element> list = Items;
             // Throws InvalidOperationException when no match is pending.
-            int index = IndexStack.Pop();
-            return list[index];
+            return Items[IndexStack.Pop()];
         }
 
         public Element Peek()
         {
-            List<Element> list = Items;
-            int index = IndexStack.Peek();
-            return list[index];
+            return Items[IndexStack.Peek()];
         }
 
         /// <summary>
@@ -398,8 +374,7 @@ public partial class Dispatcher
         {
             for (int i = 0; i < Items.Count; i++)
             {
-                Element element = Items[i];
-                if (element.GetLength() == length)
+                if (Items[i].GetLength() == length)
                 {
                     IndexStack.Push(i);
                 }
