@@ -263,26 +263,26 @@ public partial class Dispatcher
         }
 
         /// <summary>
-        /// Bit 1 of the source flags marks it as unsigned, which sets the range limit. Unsigned
-        /// sources are flagged past 65535, signed ones past 32767. Bit 8 marks overflow, but the
-        /// value is still truncated rather than rejected. For example, unsigned 70000 gets flag 8
-        /// and becomes 4464.
+        /// UnsignedFlag in the source flags sets the range limit. Unsigned sources are flagged past
+        /// 65535, signed ones past 32767. OverflowFlag marks overflow, but the value is still
+        /// truncated rather than rejected. For example, unsigned 70000 gets OverflowFlag and
+        /// becomes 4464.
         /// </summary>
         public static StackValue CreateUInt16Value(StackValue source)
         {
             ulong raw = source.AsUInt64();
             int flags = 0;
-            bool isUnsigned = (source.GetFlags() & 1) > 0;
+            bool isUnsigned = (source.GetFlags() & Int32Value.UnsignedFlag) > 0;
             if (isUnsigned)
             {
                 if (raw > ushort.MaxValue)
                 {
-                    flags |= 8;
+                    flags |= Int32Value.OverflowFlag;
                 }
             }
             else if (raw > (ulong)short.MaxValue)
             {
-                flags |= 8;
+                flags |= Int32Value.OverflowFlag;
             }
             // The result is widened to an Int32Value holding the truncated 16-bit value, not a
             // UInt16Value.
@@ -434,7 +434,7 @@ public partial class Dispatcher
         }
 
         /// <summary>
-        /// The source flags are not checked here, so any raw value above 127 sets overflow bit 8.
+        /// The source flags are not checked here, so any raw value above 127 sets OverflowFlag.
         /// For example, 200 is flagged and stored as -56.
         /// </summary>
         public static StackValue CreateSByteValue(StackValue source)
@@ -443,7 +443,7 @@ public partial class Dispatcher
             int flags = 0;
             if (raw > (ulong)sbyte.MaxValue)
             {
-                flags |= 8;
+                flags |= Int32Value.OverflowFlag;
             }
             StackValue result = new Int32Value((sbyte)raw);
             result.SetFlags(flags);
@@ -581,23 +581,23 @@ public partial class Dispatcher
 
         /// <summary>
         /// This follows the same rule as CreateUInt16Value, with limits of 255 for unsigned sources
-        /// and 127 for signed ones. For example, unsigned 300 gets flag 8 and becomes 44.
+        /// and 127 for signed ones. For example, unsigned 300 gets OverflowFlag and becomes 44.
         /// </summary>
         public static StackValue CreateByteValue(StackValue source)
         {
             ulong raw = source.AsUInt64();
             int flags = 0;
-            bool isUnsigned = (source.GetFlags() & 1) > 0;
+            bool isUnsigned = (source.GetFlags() & Int32Value.UnsignedFlag) > 0;
             if (isUnsigned)
             {
                 if (raw > byte.MaxValue)
                 {
-                    flags |= 8;
+                    flags |= Int32Value.OverflowFlag;
                 }
             }
             else if (raw > (ulong)sbyte.MaxValue)
             {
-                flags |= 8;
+                flags |= Int32Value.OverflowFlag;
             }
             StackValue result = new Int32Value((byte)raw);
             result.SetFlags(flags);

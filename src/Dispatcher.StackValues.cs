@@ -387,8 +387,8 @@ public partial class Dispatcher
     {
         /// <summary>
         /// Compares with reference equality, so two separate boxes of equal numbers are not equal.
-        /// Bit 2 is set when both refer to the same object or both are null. Bit 4 is set when only
-        /// the left side is null. A null right side with a non-null left side gives 0.
+        /// ZeroFlag is set when both refer to the same object or both are null. SignFlag is set when
+        /// only the left side is null. A null right side with a non-null left side gives 0.
         /// </summary>
         public static StackValue CompareValues(StackValue left, StackValue right)
         {
@@ -397,11 +397,11 @@ public partial class Dispatcher
             int result = 0;
             if (first == second)
             {
-                result |= 2;
+                result |= Int32Value.ZeroFlag;
             }
             else if (first == null)
             {
-                result |= 4;
+                result |= Int32Value.SignFlag;
             }
             return new Int32Value(result);
         }

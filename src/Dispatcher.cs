@@ -44,10 +44,10 @@ public partial class Dispatcher
     private sealed partial class Int32Value : ValueBase
     {
         private const uint SignBit = 0x80000000u;
-        private const int UnsignedFlag = 1;
-        private const int ZeroFlag = 2;
-        private const int SignFlag = 4;
-        private const int OverflowFlag = 8;
+        public const int UnsignedFlag = 1;
+        public const int ZeroFlag = 2;
+        public const int SignFlag = 4;
+        public const int OverflowFlag = 8;
         private const int CarryFlag = 32;
 
         private int value;
