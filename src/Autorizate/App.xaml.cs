@@ -5,7 +5,7 @@ namespace Autorizate
     /// <summary>
     /// Логика взаимодействия для App.xaml
     /// </summary>
-    public partial class App : System.Windows.Application
+    public partial class App : Application
     {
     }
 }

@@ -17,7 +17,6 @@ namespace Autorizate
     {
         private List<string> greetings = new List<string> { "Hello", "Привет", "你好", "Hola", "Bonjour", "Ciao" };
         private int currentLanguageIndex = 0;
-        private Label helloLabel;
 
         public MainWindow()
         {
@@ -29,8 +28,6 @@ namespace Autorizate
             Main_Grid.Navigate(new LoginPage());
 
             Manager.MainFrame = Main_Grid;
-
-            helloLabel = Hello_text;
         }
 
         private void StartPulsationWithGlow()
@@ -46,10 +43,10 @@ namespace Autorizate
             };
 
             // Задаем эффект свечения
-            helloLabel.Effect = CreateGlowEffect();
+            Hello_text.Effect = CreateGlowEffect();
 
             // Запускаем анимацию
-            helloLabel.BeginAnimation(Label.OpacityProperty, pulsationAnimation);
+            Hello_text.BeginAnimation(Label.OpacityProperty, pulsationAnimation);
 
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(4);
@@ -60,20 +57,18 @@ namespace Autorizate
         private void ChangeLanguage(object sender, EventArgs e)
         {
             currentLanguageIndex = (currentLanguageIndex + 1) % greetings.Count;
-            helloLabel.Content = greetings[currentLanguageIndex];
+            Hello_text.Content = greetings[currentLanguageIndex];
         }
 
         private DropShadowEffect CreateGlowEffect()
         {
             // Создаем эффект свечения
-            DropShadowEffect glowEffect = new DropShadowEffect
+            return new DropShadowEffect
             {
                 BlurRadius = 30,
                 ShadowDepth = 0,
                 Color = Color.FromRgb(118, 126, 238)
             };
-
-            return glowEffect;
         }
         # region MenuButton эффекты.
         private void Menu_MouseEnter(object sender, MouseEventArgs e)
@@ -146,13 +141,12 @@ namespace Autorizate
 
         private void TextBlock_MouseEnter_1(object sender, MouseEventArgs e)
         {
-            DropShadowEffect glowEffect = new DropShadowEffect
+            Jaldetix_text.Effect = new DropShadowEffect
             {
                 BlurRadius = 4,
                 ShadowDepth = 0,
                 Color = Color.FromRgb(140, 160, 255)
             };
-            Jaldetix_text.Effect = glowEffect;
         }
 
         private void TextBlock_MouseLeave_1(object sender, MouseEventArgs e)
@@ -162,8 +156,7 @@ namespace Autorizate
 
         private void TextBlock_MouseLeftButtonDown_1(object sender, MouseButtonEventArgs e)
         {
-            String url = "https://vk.com/norrivan";
-            Process.Start(url);
+            Process.Start("https://vk.com/norrivan");
 
 
         }
