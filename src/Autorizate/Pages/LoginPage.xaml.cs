@@ -43,10 +43,9 @@ namespace Autorizate.Pages
 
             InitializeComponent();
 
-            double translateX = -this.Width;
             DoubleAnimation translateAnimation = new DoubleAnimation
             {
-                From = translateX,
+                From = -this.Width,
                 To = 0,
                 Duration = TimeSpan.FromSeconds(0.25)
             };
@@ -60,10 +59,9 @@ namespace Autorizate.Pages
 
             InitializeComponent();
 
-            double translateX = -this.Width;
             DoubleAnimation translateAnimation = new DoubleAnimation
             {
-                From = translateX,
+                From = -this.Width,
                 To = 0,
                 Duration = TimeSpan.FromSeconds(0.25)
             };
@@ -152,28 +150,28 @@ namespace Autorizate.Pages
 
             Window parentWindow = Window.GetWindow(this);
 
-            Main pw = new Main(avt_user);
-            pw.Show();
+            Main mainWindow = new Main(avt_user);
+            mainWindow.Show();
 
             parentWindow.Close();
         }
 
         private void Menu_MouseEnter(object sender, MouseEventArgs e)
         {
-            Image x = sender as Image;
+            Image image = sender as Image;
 
             DoubleAnimation animation = new DoubleAnimation(0.8, new Duration(TimeSpan.FromSeconds(0.3)));
-            x.BeginAnimation(Image.OpacityProperty, animation);
+            image.BeginAnimation(Image.OpacityProperty, animation);
         }
 
         private void Menu_MouseLeave(object sender, MouseEventArgs e)
         {
-            Image x = sender as Image;
+            Image image = sender as Image;
 
             DoubleAnimation animation = new DoubleAnimation(0.5, new Duration(TimeSpan.FromSeconds(0.3)));
-            x.BeginAnimation(Image.OpacityProperty, animation);
+            image.BeginAnimation(Image.OpacityProperty, animation);
 
-            x.Effect = null;
+            image.Effect = null;
         }
 
         private void Login_GotFocus(object sender, RoutedEventArgs e)
@@ -256,13 +254,13 @@ namespace Autorizate.Pages
 
                             if (Remember_uncheck.Visibility == Visibility.Visible)
                             {
-                                fileText = fileText.Replace($"Auto: {"True"}", $"Auto: {"False"}");
+                                fileText = fileText.Replace("Auto: True", "Auto: False");
                                 fileText = fileText.Replace($"Login: {oldLogin}", $"Login: {enteredLogin}");
                                 fileText = fileText.Replace($"Password: {oldPassword}", $"Password: {matchedUser.Password}");
                             }
                             else if (Remember_check.Visibility == Visibility.Visible)
                             {
-                                fileText = fileText.Replace($"Auto: {"False"}", $"Auto: {"True"}");
+                                fileText = fileText.Replace("Auto: False", "Auto: True");
                                 fileText = fileText.Replace($"Login: {oldLogin}", $"Login: {enteredLogin}");
                                 fileText = fileText.Replace($"Password: {oldPassword}", $"Password: {matchedUser.Password}");
                             }
@@ -293,14 +291,14 @@ namespace Autorizate.Pages
                         System.IO.Directory.CreateDirectory(directoryPath);
                     }
 
-                    string boolSticky;
+                    string autoLogin;
 
                     if (Remember_uncheck.Visibility == Visibility.Visible)
-                        boolSticky = "False";
+                        autoLogin = "False";
                     else
-                        boolSticky = "True";
+                        autoLogin = "True";
 
-                    string text = "Login: " + enteredLogin + "\nPassword: " + matchedUser.Password + "\nAuto: " + boolSticky + "\n";
+                    string text = "Login: " + enteredLogin + "\nPassword: " + matchedUser.Password + "\nAuto: " + autoLogin + "\n";
 
                     System.IO.File.WriteAllText(filePath, text);
 
@@ -321,37 +319,35 @@ namespace Autorizate.Pages
 
         private void Loading_MouseEnter(object sender, MouseEventArgs e)
         {
-            Button tempButton = sender as Button;
-            Border borderLoading = tempButton?.Template?.FindName("Loading_Border", tempButton) as Border;
+            Button button = sender as Button;
+            Border borderLoading = button?.Template?.FindName("Loading_Border", button) as Border;
 
             if (borderLoading != null)
             {
                 DoubleAnimation animation = new DoubleAnimation(0.8, new Duration(TimeSpan.FromSeconds(0.3)));
                 borderLoading.BeginAnimation(Border.OpacityProperty, animation);
 
-                DropShadowEffect temp2 = new DropShadowEffect
+                button.Effect = new DropShadowEffect
                 {
                     BlurRadius = 40,
                     ShadowDepth = 0,
 
                     Color = Color.FromRgb(118, 126, 238)
                 };
-
-                tempButton.Effect = temp2;
             }
         }
 
         private void Loading_MouseLeave(object sender, MouseEventArgs e)
         {
-            Button tempButton = sender as Button;
-            Border borderLoading = tempButton?.Template?.FindName("Loading_Border", tempButton) as Border;
+            Button button = sender as Button;
+            Border borderLoading = button?.Template?.FindName("Loading_Border", button) as Border;
 
             if (borderLoading != null)
             {
                 DoubleAnimation animation = new DoubleAnimation(0.5, new Duration(TimeSpan.FromSeconds(0.3)));
                 borderLoading.BeginAnimation(Border.OpacityProperty, animation);
 
-                tempButton.Effect = null;
+                button.Effect = null;
             }
         }
 
@@ -467,9 +463,7 @@ namespace Autorizate.Pages
                     Password.Password = "";
             }
 
-            if (pass_focus)
-            { }
-            else
+            if (!pass_focus)
             {
                 if (Password_block.Text == "" && Password.Password == "")
                 {
@@ -553,15 +547,13 @@ namespace Autorizate.Pages
             DoubleAnimation animation = new DoubleAnimation(0.8, new Duration(TimeSpan.FromSeconds(0.3)));
             RegisterWin_button.BeginAnimation(TextBlock.OpacityProperty, animation);
 
-            DropShadowEffect temp = new DropShadowEffect
+            RegisterWin_button.Effect = new DropShadowEffect
             {
                 BlurRadius = 5,
                 ShadowDepth = 0,
 
                 Color = Color.FromRgb(118, 126, 238)
             };
-
-            RegisterWin_button.Effect = temp;
         }
 
         private void RegisterWin_button_MouseLeave(object sender, MouseEventArgs e)
