@@ -30,7 +30,7 @@ namespace Autorizate.Windows
         {
             InitializeComponent();
 
-            Login_text.Text = avt_user.Login.ToString();
+            Login_text.Text = avt_user.Login;
 
             // The shared Manager and Login_user are set here so that pages shown in Main_frame can
             // navigate and read the signed-in user.
@@ -41,7 +41,7 @@ namespace Autorizate.Windows
             // background from XAML in place.
             if (avt_user.Avatar != null)
             {
-                string avtpath = avt_user.Avatar.ToString();
+                string avtpath = avt_user.Avatar;
                 if (File.Exists(avtpath))
                 {
                     BitmapImage bitmap = new BitmapImage();
@@ -129,10 +129,7 @@ namespace Autorizate.Windows
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                Point position = e.GetPosition(this);
-                double y = position.Y; // Координата Y
-
-                if (y <= 20)
+                if (e.GetPosition(this).Y <= 20)
                 {
                     DragMove();
 
@@ -147,20 +144,20 @@ namespace Autorizate.Windows
         /// </summary>
         private void Menu_MouseEnter(object sender, MouseEventArgs e)
         {
-            Image sendr = sender as Image;
+            Image image = sender as Image;
 
             DoubleAnimation animation = new DoubleAnimation(1, new Duration(TimeSpan.FromSeconds(0.3)));
-            sendr.BeginAnimation(Image.OpacityProperty, animation);
+            image.BeginAnimation(Image.OpacityProperty, animation);
         }
 
         private void Menu_MouseLeave(object sender, MouseEventArgs e)
         {
-            Image sendr = sender as Image;
+            Image image = sender as Image;
 
             DoubleAnimation animation = new DoubleAnimation(0.5, new Duration(TimeSpan.FromSeconds(0.3)));
-            sendr.BeginAnimation(Image.OpacityProperty, animation);
+            image.BeginAnimation(Image.OpacityProperty, animation);
 
-            sendr.Effect = null;
+            image.Effect = null;
         }
 
         private void Closed_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) // закрытие приложения
@@ -220,28 +217,28 @@ namespace Autorizate.Windows
 
         private void btn_MouseEnter(object sender, MouseEventArgs e)
         {
-            TextBlock sendr = sender as TextBlock;
+            TextBlock textBlock = sender as TextBlock;
 
             DoubleAnimation animation = new DoubleAnimation(1.2, new Duration(TimeSpan.FromSeconds(0.2)));
-            sendr.BeginAnimation(TextBlock.OpacityProperty, animation);
+            textBlock.BeginAnimation(TextBlock.OpacityProperty, animation);
         }
 
         private void btn_MouseLeave(object sender, MouseEventArgs e)
         {
-            TextBlock sendr = sender as TextBlock;
+            TextBlock textBlock = sender as TextBlock;
 
             // The open tab keeps full opacity when the pointer leaves it. This matching uses the
             // visible Text, so renaming a tab in XAML, "Statictic" included, stops it from staying
             // highlighted.
-            if (tab == 1 && sendr.Text == "Profile" || tab == 2 && sendr.Text == "Project" || tab == 3 && sendr.Text == "Statictic") // избежание нажатия
+            if (tab == 1 && textBlock.Text == "Profile" || tab == 2 && textBlock.Text == "Project" || tab == 3 && textBlock.Text == "Statictic") // избежание нажатия
             {
                 // страничку уже открыли фон не возвращаем
             }
             else
             {
                 DoubleAnimation animation = new DoubleAnimation(0.5, new Duration(TimeSpan.FromSeconds(0.2)));
-                sendr.BeginAnimation(TextBlock.OpacityProperty, animation);
-                sendr.Effect = null;
+                textBlock.BeginAnimation(TextBlock.OpacityProperty, animation);
+                textBlock.Effect = null;
             }
         }
 
@@ -340,7 +337,7 @@ namespace Autorizate.Windows
         /// </summary>
         private void Delete_btn_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            Autorizate.MessageBox.MessageWindow messageWindow = new Autorizate.MessageBox.MessageWindow("Are you sure you want to delete your account?", 1);
+            MessageWindow messageWindow = new MessageWindow("Are you sure you want to delete your account?", 1);
             messageWindow.ShowDialog();
 
             if (Login_user.Current_user == null)
